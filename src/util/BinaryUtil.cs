@@ -1,0 +1,10 @@
+namespace VALLEMEX.util
+{
+    class BinaryUtil
+    {
+        public static int TranByteToInt(byte b)
+        {
+            return b & 0xff;
+        }
+    }
+}
