@@ -17,7 +17,7 @@ using Xunit;
 namespace VALLEMEX.Tests
 {
     /// <summary>
-    /// The program's window on its own thread, as the program runs it, and everything the
+    /// The program's main window on its own thread, created as the program creates it, and everything the
     /// program prints (the web view stand-in prints each script as "JS> script").
     /// </summary>
     static class App
@@ -33,11 +33,8 @@ namespace VALLEMEX.Tests
             WebView webView = null;
             Thread ui = new Thread(() =>
             {
-                Form form = new Form();
-                webView = new WebView();
-                webView.Bind(form);
-                webView.BindFunction("webToApp", Command.HandWebToMcuCmds);
-                ConnectTool.GetConnectTool().setWebView(webView, form);
+                MainForm form = new MainForm();
+                webView = form.webView;
                 IntPtr handle = form.Handle;
                 ready.Set();
                 Application.Run(form);
@@ -92,6 +89,115 @@ namespace VALLEMEX.Tests
         {
             byte[] frame = new byte[] { 0x5A, 0xA5, (byte)(payload.Length + 2), 0x00 }.Concat(payload).ToArray();
             return frame.Concat(new[] { (byte)payload.Sum(b => b) }).ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The device: a listener on loopback that ConnectTool is pointed at. It keeps every byte it
+    /// receives and answers the program's parameter request chain (04 00 01, then 24 00 n), a
+    /// little over the program's 50 ms send gap apart.
+    /// </summary>
+    class TestDevice : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<byte> received = new List<byte>();
+        private Socket socket;
+        internal int Connections;
+
+        internal TestDevice()
+        {
+            listener.Start();
+            ConnectTool.GetConnectTool().Init("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// A device that the page has connected to, with the request chain answered.
+        /// </summary>
+        internal static TestDevice Connected()
+        {
+            TestDevice device = new TestDevice();
+            int mark = App.Mark();
+            App.WebView.Call("webToApp(0xfe)");
+            Assert.True(App.WaitFor("JS> is_connect(1)", mark));
+            return device;
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    Socket s = listener.AcceptSocket();
+                    socket = s;
+                    Interlocked.Increment(ref Connections);
+                    byte[] buf = new byte[1024];
+                    int n, scanned;
+                    lock (received) scanned = received.Count;
+                    while ((n = s.Receive(buf)) > 0)
+                    {
+                        byte[] frames;
+                        lock (received)
+                        {
+                            received.AddRange(buf.Take(n));
+                            frames = received.Skip(scanned).ToArray();
+                        }
+                        for (int i = 0; i + 7 <= frames.Length; i++, scanned++)
+                        {
+                            if (frames[i] == 0xA5 && frames[i + 1] == 0x5A && frames[i + 3] == 0x00 && frames[i + 5] == 0x00
+                                && (frames[i + 4] == 0x04 && frames[i + 6] == 0x01 || frames[i + 4] == 0x24))
+                            {
+                                Thread.Sleep(60);
+                                Send(frames[i + 4], 0x00, frames[i + 4] == 0x04 ? (byte)0x00 : frames[i + 6]);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // Stopped by Dispose, or the link was closed.
+            }
+        }
+
+        /// <summary>
+        /// Sends payload framed as a device frame.
+        /// </summary>
+        internal void Send(params byte[] payload)
+        {
+            byte[] frame = App.DeviceFrame(payload);
+            socket.Send(frame);
+        }
+
+        internal byte[] Received()
+        {
+            lock (received) return received.ToArray();
+        }
+
+        /// <summary>
+        /// Waits until bytes have been received, in this order, anywhere in what came.
+        /// </summary>
+        internal bool WaitFor(params byte[] bytes)
+        {
+            return App.Until(() => IndexOf(bytes) >= 0);
+        }
+
+        internal int IndexOf(byte[] bytes, int from = 0)
+        {
+            byte[] all = Received();
+            for (int i = from; i + bytes.Length <= all.Length; i++)
+            {
+                if (all.Skip(i).Take(bytes.Length).SequenceEqual(bytes)) return i;
+            }
+            return -1;
+        }
+
+        public void Dispose()
+        {
+            Command.disConnectMcu();
+            listener.Stop();
+            if (socket != null) socket.Close();
         }
     }
 }
