@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -94,18 +95,22 @@ namespace VALLEMEX.Tests
 
     /// <summary>
     /// The device: a listener on loopback that ConnectTool is pointed at. It keeps every byte it
-    /// receives and answers the program's parameter request chain (04 00 01, then 24 00 n), a
-    /// little over the program's 50 ms send gap apart.
+    /// receives and, with handshake, answers the program's parameter request chain (04 00 01,
+    /// then 24 00 n) a little over the program's 50 ms send gap apart.
     /// </summary>
     class TestDevice : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<byte> received = new List<byte>();
         private Socket socket;
+        private readonly bool handshake;
         internal int Connections;
 
-        internal TestDevice()
+        internal TestDevice(bool handshake = true)
         {
+            this.handshake = handshake;
+            // The window first: it points ConnectTool at the address in its settings.
+            RuntimeHelpers.RunClassConstructor(typeof(App).TypeHandle);
             listener.Start();
             ConnectTool.GetConnectTool().Init("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             new Thread(Serve) { IsBackground = true }.Start();
@@ -145,10 +150,10 @@ namespace VALLEMEX.Tests
                         }
                         for (int i = 0; i + 7 <= frames.Length; i++, scanned++)
                         {
-                            if (frames[i] == 0xA5 && frames[i + 1] == 0x5A && frames[i + 3] == 0x00 && frames[i + 5] == 0x00
+                            if (handshake && frames[i] == 0xA5 && frames[i + 1] == 0x5A && frames[i + 3] == 0x00 && frames[i + 5] == 0x00
                                 && (frames[i + 4] == 0x04 && frames[i + 6] == 0x01 || frames[i + 4] == 0x24))
                             {
-                                Thread.Sleep(60);
+                                Thread.Sleep(100);
                                 Send(frames[i + 4], 0x00, frames[i + 4] == 0x04 ? (byte)0x00 : frames[i + 6]);
                             }
                         }

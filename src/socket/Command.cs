@@ -65,7 +65,7 @@ namespace VALLEMEX.socket
         /// messages; the timer sends it twice more and then clears it.
         /// </summary>
         private static byte[] repeatCmds;
-        private static String sceneFilepath = "c:\\Users\\" + Environment.UserName + "\\zenvalio\\scene";
+        private static String sceneFilepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "zenvalio", "scene");
         /// <summary>
         /// Time of the last send in milliseconds, from DateTime.Now.Ticks / 10000.
         /// </summary>
@@ -326,7 +326,7 @@ namespace VALLEMEX.socket
                             // TYPESTR-name-timestamp.bin. The actual file is written only when the
                             // device finishes dumping its data (0x39 with 0xff) and fileSavePath
                             // is still set.
-                            int divide = filepath.LastIndexOf("\\");
+                            int divide = filepath.LastIndexOf(Path.DirectorySeparatorChar);
                             String path=filepath.Substring(0, divide + 1);
                             String fn = filepath.Substring(divide + 1);
                             fn = fn.Replace(".bin", "").Replace(".BIN", "") ;
@@ -1012,7 +1012,7 @@ namespace VALLEMEX.socket
                             String retfile = "";
                             for (var i = 0; i < files.Length; i++)
                             {
-                                int j = files[i].LastIndexOf("\\") + 1;
+                                int j = files[i].LastIndexOf(Path.DirectorySeparatorChar) + 1;
                                 String filename = files[i].Substring(j,files[i].Length - j);
                                 // File names are joined with no separator, so the web page gets
                                 // one run of names.
@@ -1095,7 +1095,7 @@ namespace VALLEMEX.socket
                     }
                     // Slot 1 maps to sceneB and slot 0 to sceneA; any other value gives "scene0".
                     // The first file whose full path contains this prefix is loaded.
-                    string filestr = sceneFilepath + "\\scene" + f9;
+                    string filestr = Path.Combine(sceneFilepath, "scene" + f9);
                     Console.WriteLine("load scene file=" + filestr);
                     if (!Directory.Exists(sceneFilepath))
                     {
@@ -1127,7 +1127,7 @@ namespace VALLEMEX.socket
             // Both paths are normalised, and a trailing separator is forced onto the folder. This
             // way "..\" segments cannot escape it, and a sibling such as "scene2" cannot pass a
             // prefix check.
-            string baseDir = Path.GetFullPath(sceneFilepath).TrimEnd('\\') + "\\";
+            string baseDir = Path.GetFullPath(sceneFilepath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(Path.Combine(baseDir, value + ".bin"));
             if (!full.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
             {
