@@ -105,6 +105,7 @@ namespace VALLEMEX.Tests
         private Socket socket;
         private readonly bool handshake;
         internal int Connections;
+        internal int Disconnects;
 
         internal TestDevice(bool handshake = true)
         {
@@ -158,6 +159,7 @@ namespace VALLEMEX.Tests
                             }
                         }
                     }
+                    Interlocked.Increment(ref Disconnects);
                 }
             }
             catch (Exception)
@@ -171,7 +173,11 @@ namespace VALLEMEX.Tests
         /// </summary>
         internal void Send(params byte[] payload)
         {
-            byte[] frame = App.DeviceFrame(payload);
+            SendRaw(App.DeviceFrame(payload));
+        }
+
+        internal void SendRaw(params byte[] frame)
+        {
             socket.Send(frame);
         }
 
@@ -196,6 +202,15 @@ namespace VALLEMEX.Tests
                 if (all.Skip(i).Take(bytes.Length).SequenceEqual(bytes)) return i;
             }
             return -1;
+        }
+
+        /// <summary>
+        /// The device goes away without a word.
+        /// </summary>
+        internal void Drop()
+        {
+            listener.Stop();
+            socket.Close();
         }
 
         public void Dispose()
