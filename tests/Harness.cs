@@ -25,17 +25,17 @@ namespace VALLEMEX.Tests
     {
         private static readonly StringWriter output = new StringWriter();
         internal static WebView WebView;
+        private static MainForm window;
 
         static App()
         {
             Console.SetOut(TextWriter.Synchronized(output));
             // The window's thread must not touch this class's fields while it is being set up.
             ManualResetEvent ready = new ManualResetEvent(false);
-            WebView webView = null;
+            MainForm form = null;
             Thread ui = new Thread(() =>
             {
-                MainForm form = new MainForm();
-                webView = form.webView;
+                form = new MainForm();
                 IntPtr handle = form.Handle;
                 ready.Set();
                 Application.Run(form);
@@ -43,7 +43,16 @@ namespace VALLEMEX.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             ready.WaitOne();
-            WebView = webView;
+            window = form;
+            WebView = form.webView;
+        }
+
+        /// <summary>
+        /// Waits until the window's thread has run all that was handed to it so far.
+        /// </summary>
+        internal static void Flush()
+        {
+            window.Invoke(new MethodInvoker(() => { }));
         }
 
         internal static int Mark()
@@ -191,7 +200,25 @@ namespace VALLEMEX.Tests
         /// </summary>
         internal bool WaitFor(params byte[] bytes)
         {
-            return App.Until(() => IndexOf(bytes) >= 0);
+            return WaitFrom(0, bytes);
+        }
+
+        internal bool WaitFrom(int from, params byte[] bytes)
+        {
+            return App.Until(() => IndexOf(bytes, from) >= 0);
+        }
+
+        /// <summary>
+        /// Answers the last block of the request chain and waits for the program to take it
+        /// (its reply is the request 04 00 00), so that the program's 8 s fallback request does
+        /// not reach a later test's device.
+        /// </summary>
+        internal void EndRequestChain()
+        {
+            int from = Received().Length;
+            Send(0x24, 0x00, 0x04);
+            Assert.True(WaitFrom(from, PackageTool.PackageSend(new byte[] { 0x04, 0x00, 0x00 })));
+            App.Flush();
         }
 
         internal int IndexOf(byte[] bytes, int from = 0)
