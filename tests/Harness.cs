@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Kyozy.MiniblinkNet;
@@ -18,18 +17,18 @@ using Xunit;
 namespace VALLEMEX.Tests
 {
     /// <summary>
-    /// The program's main window on its own thread, created as the program creates it, and everything the
-    /// program prints (the web view stand-in prints each script as "JS> script").
+    /// The program's main window on its own thread, created as the program creates it, and
+    /// everything the program prints (the web view stand-in prints each script as "JS> script").
     /// </summary>
     static class App
     {
-        private static readonly StringWriter output = new StringWriter();
+        private static readonly Capture output = new Capture();
         internal static WebView WebView;
         private static MainForm window;
 
         static App()
         {
-            Console.SetOut(TextWriter.Synchronized(output));
+            Console.SetOut(output);
             // The window's thread must not touch this class's fields while it is being set up.
             ManualResetEvent ready = new ManualResetEvent(false);
             MainForm form = null;
@@ -45,6 +44,27 @@ namespace VALLEMEX.Tests
             ready.WaitOne();
             window = form;
             WebView = form.webView;
+        }
+
+        /// <summary>
+        /// Collects what is printed, from any thread.
+        /// </summary>
+        private class Capture : StringWriter
+        {
+            public override void Write(char value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                lock (this) base.Write(buffer, index, count);
+            }
         }
 
         /// <summary>

@@ -127,9 +127,10 @@ namespace Kyozy.MiniblinkNet
                     int end = text.IndexOf(',', i);
                     if (end < 0) end = text.Length;
                     string token = text.Substring(i, end - i).Trim();
+                    long hex;
                     double number;
                     if (token.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
-                        && long.TryParse(token.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out long hex))
+                        && long.TryParse(token.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out hex))
                     {
                         args.Add((double)hex);
                     }
