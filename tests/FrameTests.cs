@@ -1,3 +1,4 @@
+using System.Linq;
 using VALLEMEX.bean;
 using VALLEMEX.socket;
 using Xunit;
@@ -24,6 +25,13 @@ namespace VALLEMEX.Tests
             Assert.Equal(1, App.Count("JS> callbackFromWin(2, -19,'0')", mark));
             Assert.Equal(0, App.Count("callbackFromWin(2, -18,", mark));
             Assert.Equal(0, buffer.GetByteCount());
+
+            // An A5 5A frame of a type the program does not handle is skipped, then dropped with
+            // the frame after it.
+            byte[] unhandled = { 0xA5, 0x5A, 0x05, 0x04, 0x00, 0x00, 0x00, 0x00 };
+            buffer.Append(unhandled.Concat(App.DeviceFrame(0x02, 0x00, 0x58)).ToArray(), 0, 16);
+            Assert.True(App.WaitFor("JS> callbackFromWin(2, -16,'0')", mark));
+            Assert.Equal(0, buffer.GetByteCount());
         }
 
         [Fact]
@@ -35,8 +43,8 @@ namespace VALLEMEX.Tests
         [Fact]
         public void LevelModelsWriteAndReadTheirBytes()
         {
-            MainLevel main = new MainLevel(0x50);
-            Assert.Equal(new byte[] { 0x00, 0x00, 0x50, 0x00 }, main.GetBytes());
+            MainLevel main = new MainLevel(0x50) { CMD = 0x07 };
+            Assert.Equal(new byte[] { 0x07, 0x00, 0x00, 0x50 }, main.GetBytes());
             main.ParseData(App.DeviceFrame(0x00, 0x00, 0x64), 0, 8);
             Assert.Equal(0x64, main.data1);
 

@@ -24,8 +24,7 @@ namespace VALLEMEX.bean
 
         public override byte[] GetBytes()
         {
-            // This layout puts Adr first and no CMD; the trailing 0x00 pads it to four bytes.
-            return new byte[] { Adr, (byte)this.data0, (byte)this.data1, 0x00 };
+            return new byte[] { this.CMD, Adr, (byte)this.data0, (byte)this.data1 };
         }
 
         /// <summary>

@@ -43,7 +43,8 @@ namespace VALLEMEX.socket
 
         /// <summary>
         /// Returns how many bytes from the end of bytes[0..len) are left unconsumed; RecvBuffer
-        /// keeps that tail for the next append.
+        /// keeps that tail for the next append. Skipped bytes before a handled frame are consumed
+        /// with it.
         /// </summary>
         public static int Parse(byte[] bytes, int start, int len)
         {
@@ -83,12 +84,12 @@ namespace VALLEMEX.socket
                     {
                         Console.WriteLine("Error! check sum=" + bytes[(pos + 2 + datLen)] + " check num=" + chkNum);
                         pos = pos + 3 + datLen;
-                        moveLen = moveLen - (3 + datLen);
+                        moveLen = len - pos;
                         continue;
                     }
                     Command.HandAppToWebCmds(cmdType, ref bytes, pos);
                     pos = pos + 3 + datLen;
-                    moveLen = moveLen - (3 + datLen);
+                    moveLen = len - pos;
                     continue;
                 }
                 else if (surplus > 7 && bytes[pos] == 0xA5 && bytes[pos + 1] == 0x5A
@@ -106,7 +107,7 @@ namespace VALLEMEX.socket
                         }
                         Command.HandMcuUpgrade(1, ref bytes, pos);
                         pos = pos + 15;
-                        moveLen = moveLen - 15;
+                        moveLen = len - pos;
                         continue;
                     }
                     else if (bytes[pos + 4] == 0x8A)
@@ -121,7 +122,7 @@ namespace VALLEMEX.socket
                         }
                         lastMcuStr = str;
                         pos = pos + 8;
-                        moveLen = moveLen - 8;
+                        moveLen = len - pos;
                         continue;
 
                     }
