@@ -13,7 +13,7 @@ namespace VALLEMEX.socket
     /// <summary>
     /// Static relay between the web interface and the device: every method and field is static, so
     /// there is one shared link state per process. The 2.5 s timer thread, the web callback thread
-    /// and the worker threads all touch the same fields without locking.
+    /// and the worker threads all touch the same fields; only the parked commands are locked.
     /// </summary>
     class Command
     {
@@ -49,11 +49,11 @@ namespace VALLEMEX.socket
         /// </summary>
         private static byte[] mcudatas;
         /// <summary>
-        /// Commands that came within 50 ms of the previous send, keyed by data[0]+data[1]. A newer
-        /// command with the same key replaces the older one, so only the latest value is flushed by
-        /// the timer.
+        /// Commands that came within 50 ms of the previous send, keyed by data[0] and data[1]. A
+        /// newer command with the same key replaces the older one, so only the latest value is
+        /// flushed by the timer. Locked while read or changed.
         /// </summary>
-        private static Dictionary<byte, byte[]> delayContains = new Dictionary<byte, byte[]>();
+        private static Dictionary<int, byte[]> delayContains = new Dictionary<int, byte[]>();
         /// <summary>
         /// Keys "address_lastPackedByte" of commands sent to the device. A reply with the same key
         /// is treated as the echo of our own command, and the key is removed instead of being
@@ -144,26 +144,29 @@ namespace VALLEMEX.socket
                 errCount = 0;
                 ConnectTool.GetConnectTool().sendConnected(3);
             }
-            if (delayContains.Count > 0)
+            lock (delayContains)
             {
-                // Each key is handled once per tick. sendToMcu may call Remove or Add on this
-                // dictionary from another thread while this loop enumerates it.
-                foreach(byte prex in delayContains.Keys){
-                    byte[] data = delayContains[prex];
-                    // If the parked command has the same address as the pending repeat, the repeat
-                    // is overwritten with the newer bytes. The copy assumes data is at least as
-                    // long as repeatCmds.
-                    if (repeatCmds != null && repeatCmds.Length>0 && repeatCmds[0]==data[0])
-                    {
-                        data.CopyTo(repeatCmds, 0);
+                if (delayContains.Count > 0)
+                {
+                    // Each key is handled once per tick. sendToMcu waits for the lock, so a newer
+                    // command for a parked key goes out after the parked one.
+                    foreach(int prex in delayContains.Keys){
+                        byte[] data = delayContains[prex];
+                        // If the parked command has the same address as the pending repeat, the repeat
+                        // is overwritten with the newer bytes. The copy assumes data is at least as
+                        // long as repeatCmds.
+                        if (repeatCmds != null && repeatCmds.Length>0 && repeatCmds[0]==data[0])
+                        {
+                            data.CopyTo(repeatCmds, 0);
+                        }
+                        // Parked commands bypass the 50 ms gate and are paced by a 100 ms sleep
+                        // instead.
+                        directSendToMcu(data);
+                        Console.WriteLine("send delay key=" + prex);
+                        System.Threading.Thread.Sleep(100);
                     }
-                    // Parked commands bypass the 50 ms gate and are paced by a 100 ms sleep
-                    // instead.
-                    directSendToMcu(data);
-                    Console.WriteLine("send delay key=" + prex);
-                    System.Threading.Thread.Sleep(100);
+                    delayContains.Clear();
                 }
-                delayContains.Clear();
             }
             if (repeatCmds != null && repeatCmds.Length > 0)
             {
@@ -248,20 +251,21 @@ namespace VALLEMEX.socket
             // every send until the timer flushes it.
             long t = System.DateTime.Now.Ticks / 10000;
             long dt = t - sendTime;
-            // Key is data[0]+data[1] as a byte, so it wraps; for example (0x10,1) and (0x11,0)
-            // share key 0x11 and displace each other.
-            byte sendflag = (byte)(data[0] + data[1]);//不考虑值
-            if(delayContains.ContainsKey(sendflag)){
-                delayContains.Remove(sendflag);
-            }
-            // Sends closer than 50 ms are not dropped. They are parked, and the timer sends them
-            // on a later tick. The method returns false here, and the timer counts that as a
-            // failure.
-            if (dt < 50)
+            int sendflag = data[0] << 8 | data[1];//不考虑值
+            lock (delayContains)
             {
-                Console.WriteLine("save key=" + sendflag);
-                delayContains.Add(sendflag, data);
-                return false;
+                if(delayContains.ContainsKey(sendflag)){
+                    delayContains.Remove(sendflag);
+                }
+                // Sends closer than 50 ms are not dropped. They are parked, and the timer sends them
+                // on a later tick. The method returns false here, and the timer counts that as a
+                // failure.
+                if (dt < 50)
+                {
+                    Console.WriteLine("save key=" + sendflag);
+                    delayContains.Add(sendflag, data);
+                    return false;
+                }
             }
             // 0x04, 0x24 and 0x39 are request and load control messages. They are never repeated
             // and never recorded as echoes.
@@ -462,9 +466,8 @@ namespace VALLEMEX.socket
                     _data[0] = adr;
                     _data[1] = Convert.ToByte(JsValue.Arg(es, 1).ToInt32(es));
                     string  dstr = JsValue.Arg(es, 2).ToString(es);
-                    // IndexOf > 0 ignores a string that starts with "undefined"; in any other
-                    // position, the message is silently not sent.
-                    if (dstr.IndexOf("undefined") > 0)
+                    // A string holding "undefined" anywhere is silently not sent.
+                    if (dstr.IndexOf("undefined") >= 0)
                     {
                         break;
                     }
