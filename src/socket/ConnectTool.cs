@@ -69,6 +69,9 @@ namespace VALLEMEX.socket
                 Console.WriteLine("is connecting! return");
                 return;
             }
+            // Set before the thread starts, so a second Connect during the 3 s wait returns, and
+            // again inside it, as a Close during the wait does not cancel the attempt.
+            this.isConnecting = true;
 
             new Thread(() =>
             {
@@ -76,8 +79,6 @@ namespace VALLEMEX.socket
                 {
                     Thread.Sleep(3000);
                 }
-                // Set inside the thread, so two Connect calls made before either thread reaches
-                // here can both start.
                 this.isConnecting = true;
                 Boolean isConn = true;
                 int i = 0;
@@ -103,6 +104,7 @@ namespace VALLEMEX.socket
                     catch (System.Exception e)
                     {
                         Console.WriteLine("connect ip=" + this.ip + " port=" + this.port + " autoc=" + autoconnect + " fail! e=" + e);
+                        tcpClient.Close();
                         isConn = false;
                         if (!autoconnect)
                         {
@@ -120,6 +122,7 @@ namespace VALLEMEX.socket
                             else
                             {
                                 autoConNum = 100;
+                                this.isConnecting = false;
                                 break;
                             }
                         }
@@ -144,31 +147,38 @@ namespace VALLEMEX.socket
         /// <summary>
         /// Starts a polling reader: each received chunk goes into a fresh RecvBuffer, which splits
         /// and dispatches complete packets. A new buffer per connection drops leftover bytes from
-        /// the previous link.
+        /// the previous link. The reader keeps to this connection's socket, and ends when that
+        /// socket is closed or fails.
         /// </summary>
         private void ReadData()
         {
             this.recvbuf = new RecvBuffer(new RecvBuffer.Splitter());
+            Socket socket = tcpClient.Client;
             new Thread(() =>
             {
-                while (this.isRead)
+                try
                 {
-                    // Polls Available so Receive never blocks; with nothing waiting it sleeps 50
-                    // ms, so Close takes effect within about one poll.
-                    if (tcpClient.Available > 0)
+                    while (this.isRead)
                     {
-                        byte[] bytes = new byte[512];
-                        int recvLen = tcpClient.Client.Receive(bytes);
-                        if (recvLen != 0)
+                        // Polls Available so Receive never blocks; with nothing waiting it sleeps 50
+                        // ms, so Close takes effect within about one poll.
+                        if (socket.Available > 0)
                         {
-                            Console.WriteLine(">>>RADE ALL:" + HEX.ToHexString(bytes, 0, recvLen));
-                            this.recvbuf.Append(bytes, 0, recvLen);
+                            byte[] bytes = new byte[512];
+                            int recvLen = socket.Receive(bytes);
+                            if (recvLen != 0)
+                            {
+                                Console.WriteLine(">>>RADE ALL:" + HEX.ToHexString(bytes, 0, recvLen));
+                                this.recvbuf.Append(bytes, 0, recvLen);
+                            }
+                        }
+                        else
+                        {
+                            Thread.Sleep(50);
                         }
                     }
-                    else
-                    {
-                        Thread.Sleep(50);
-                    }
+                } catch (Exception e) when (e is SocketException || e is ObjectDisposedException) {
+                    Console.WriteLine("read error=" + e.Message);
                 }
                 Console.WriteLine(">>>RADE Thread exit!!!");
 
@@ -199,12 +209,12 @@ namespace VALLEMEX.socket
                     try
                     {
                         tcpClient.Client.Disconnect(true);
-                        tcpClient.Close();
 
                     } catch (Exception e) {
                         Console.WriteLine("close error=" + e);
                     }
                 }
+                tcpClient.Close();
                 tcpClient = null;
             }
         }
