@@ -170,23 +170,30 @@ namespace VALLEMEX.Tests
                     byte[] buf = new byte[1024];
                     int n, scanned;
                     lock (received) scanned = received.Count;
-                    while ((n = s.Receive(buf)) > 0)
+                    // A link the program reset ends here; the device goes on to the next one.
+                    try
                     {
-                        byte[] frames;
-                        lock (received)
+                        while ((n = s.Receive(buf)) > 0)
                         {
-                            received.AddRange(buf.Take(n));
-                            frames = received.Skip(scanned).ToArray();
-                        }
-                        for (int i = 0; i + 7 <= frames.Length; i++, scanned++)
-                        {
-                            if (handshake && frames[i] == 0xA5 && frames[i + 1] == 0x5A && frames[i + 3] == 0x00 && frames[i + 5] == 0x00
-                                && (frames[i + 4] == 0x04 && frames[i + 6] == 0x01 || frames[i + 4] == 0x24))
+                            byte[] frames;
+                            lock (received)
                             {
-                                Thread.Sleep(100);
-                                Send(frames[i + 4], 0x00, frames[i + 4] == 0x04 ? (byte)0x00 : frames[i + 6]);
+                                received.AddRange(buf.Take(n));
+                                frames = received.Skip(scanned).ToArray();
+                            }
+                            for (int i = 0; i + 7 <= frames.Length; i++, scanned++)
+                            {
+                                if (handshake && frames[i] == 0xA5 && frames[i + 1] == 0x5A && frames[i + 3] == 0x00 && frames[i + 5] == 0x00
+                                    && (frames[i + 4] == 0x04 && frames[i + 6] == 0x01 || frames[i + 4] == 0x24))
+                                {
+                                    Thread.Sleep(100);
+                                    Send(frames[i + 4], 0x00, frames[i + 4] == 0x04 ? (byte)0x00 : frames[i + 6]);
+                                }
                             }
                         }
+                    }
+                    catch (SocketException)
+                    {
                     }
                     Interlocked.Increment(ref Disconnects);
                 }
