@@ -24,7 +24,7 @@ namespace VALLEMEX.bean
 
         public override byte[] GetBytes()
         {
-            return new byte[] { this.CMD, Adr, (byte)this.data0, (byte)this.data1 };
+            return new byte[] { this.CMD, Adr, this.data0, this.data1 };
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace VALLEMEX.socket
             if (data[0] != 0x04 && data[0] != 0x24 && data[0] != 0x39)
             {
                 repeatCmds = new byte[data.Length];
-                data.CopyTo(repeatCmds,0); ;
+                data.CopyTo(repeatCmds,0);
             }
             sendTime = t;
             return directSendToMcu(data);
@@ -904,7 +904,6 @@ namespace VALLEMEX.socket
                             sd.typeStr = TYPESTR;
                             string sdjson = JsonConvert.SerializeObject(sd);
                             Console.WriteLine("save json str="+sdjson);
-                            AESHelper.Encrypt(sdjson);
                             // The file holds the encrypted JSON of SceneData. loadSceneFile
                             // reverses this with AESHelper.Decrypt, and the data field is the hex
                             // stream of raw device frames.
