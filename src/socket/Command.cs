@@ -150,8 +150,8 @@ namespace VALLEMEX.socket
                 {
                     // Each key is handled once per tick. sendToMcu waits for the lock, so a newer
                     // command for a parked key goes out after the parked one.
-                    foreach(int prex in delayContains.Keys){
-                        byte[] data = delayContains[prex];
+                    foreach(int key in delayContains.Keys){
+                        byte[] data = delayContains[key];
                         // If the parked command has the same address as the pending repeat, the repeat
                         // is overwritten with the newer bytes. The copy assumes data is at least as
                         // long as repeatCmds.
@@ -162,7 +162,7 @@ namespace VALLEMEX.socket
                         // Parked commands bypass the 50 ms gate and are paced by a 100 ms sleep
                         // instead.
                         directSendToMcu(data);
-                        Console.WriteLine("send delay key=" + prex);
+                        Console.WriteLine("send delay key=" + key);
                         System.Threading.Thread.Sleep(100);
                     }
                     delayContains.Clear();
@@ -251,19 +251,19 @@ namespace VALLEMEX.socket
             // every send until the timer flushes it.
             long t = System.DateTime.Now.Ticks / 10000;
             long dt = t - sendTime;
-            int sendflag = data[0] << 8 | data[1];//不考虑值
+            int key = data[0] << 8 | data[1];//不考虑值
             lock (delayContains)
             {
-                if(delayContains.ContainsKey(sendflag)){
-                    delayContains.Remove(sendflag);
+                if(delayContains.ContainsKey(key)){
+                    delayContains.Remove(key);
                 }
                 // Sends closer than 50 ms are not dropped. They are parked, and the timer sends them
                 // on a later tick. The method returns false here, and the timer counts that as a
                 // failure.
                 if (dt < 50)
                 {
-                    Console.WriteLine("save key=" + sendflag);
-                    delayContains.Add(sendflag, data);
+                    Console.WriteLine("save key=" + key);
+                    delayContains.Add(key, data);
                     return false;
                 }
             }
@@ -374,8 +374,8 @@ namespace VALLEMEX.socket
                             // This raw frame is sent without PackageSend, which leaves it out of
                             // the 50 ms gate and the echo tracking. The device's upgrade replies
                             // then drive HandMcuUpgrade.
-                            byte[] _para1 = new byte[7] { 0xa5, 0x5a, 0x04, 0x04, 0x1a, 0x88, 0xa6 };
-                            ConnectTool.GetConnectTool().SendDataToMcu(_para1);
+                            byte[] message = new byte[7] { 0xa5, 0x5a, 0x04, 0x04, 0x1a, 0x88, 0xa6 };
+                            ConnectTool.GetConnectTool().SendDataToMcu(message);
                         }
                     }
                     break;
@@ -651,27 +651,27 @@ namespace VALLEMEX.socket
                 }
                 return;
             }
-            byte command = data[start + clen - 1];
+            byte lastByte = data[start + clen - 1];
             // Replies that echo our own command are swallowed once. Requests 0x04 and 0x24 are
             // never swallowed, since they drive the parameter request chain.
-            if (sendCmds.Contains(addr + "_" + command) && addr != 0x04 && addr !=0x24)
+            if (sendCmds.Contains(addr + "_" + lastByte) && addr != 0x04 && addr !=0x24)
             {
                 Console.WriteLine("RADE addr:" + addr + " is same send,return!!!");
-                sendCmds.Remove(addr + "_" + command);
+                sendCmds.Remove(addr + "_" + lastByte);
                 return;
             }
             // Suppresses repeated identical replies, for example while a scroll wheel steps back
             // through values; only the last byte is compared.
             if (addr == mRecAdr)
             {
-                if (command == mRecValue)
+                if (lastByte == mRecValue)
                 {
-                    Console.WriteLine("Receiver addr:" + addr + " is same value=" + command + ",return!!!");
+                    Console.WriteLine("Receiver addr:" + addr + " is same value=" + lastByte + ",return!!!");
                     return;
                 }
             }
             mRecAdr = addr;
-            mRecValue = command;
+            mRecValue = lastByte;
             // For most channel messages, byte 5 is a bitmask of channels. Bit i set means channel
             // i+1 gets the value.
             byte para0 = data[start + 5];
@@ -949,14 +949,14 @@ namespace VALLEMEX.socket
                 //frist index of content data
                 mdata[5] = data[start+5];
                 mdata[6] = data[start+6];
-                byte clen = 0;
+                byte checksum = 0;
                 Array.Copy(mcudatas, mcudataStart, mdata, 7, readlen);
                 // The checksum is the byte-wrapped sum from offset 3 through the last data byte.
                 // The two 0xa5 0x5a header bytes and the length byte are left out.
                 for(int j=3;j<(readlen+7);j++){
-                    clen += mdata[j];
+                    checksum += mdata[j];
                 }
-                mdata[readlen+7] = clen;
+                mdata[readlen+7] = checksum;
                 ConnectTool.GetConnectTool().SendDataToMcu(mdata);
                 mcudataStart += readlen;
                 if (mcudataStart >= mcudatas.Length)
@@ -975,8 +975,8 @@ namespace VALLEMEX.socket
                 {
                     Console.WriteLine("mcu update press=" + mcudataStart + " total=" + mcudatas.Length);
                     // Percentage sent so far; for example 2560 of 10240 bytes gives 25.
-                    int prss = mcudataStart * 100 / mcudatas.Length;
-                    sendToWeb(0x39,prss,2);
+                    int progress = mcudataStart * 100 / mcudatas.Length;
+                    sendToWeb(0x39,progress,2);
                 }
             }
         }
@@ -1087,17 +1087,17 @@ namespace VALLEMEX.socket
                     // The device asks for a scene load here (0x06). It is ignored until the
                     // parameter request chain has finished.
                     if(isConnected){
-                    string f9 = "0";
+                    string slot = "0";
                     if (value == "1")
                     {
-                        f9 = "B";
+                        slot = "B";
                     }else if (value == "0")
                     {
-                        f9 = "A";
+                        slot = "A";
                     }
                     // Slot 1 maps to sceneB and slot 0 to sceneA; any other value gives "scene0".
                     // The first file whose full path contains this prefix is loaded.
-                    string filestr = Path.Combine(sceneFilepath, "scene" + f9);
+                    string filestr = Path.Combine(sceneFilepath, "scene" + slot);
                     Console.WriteLine("load scene file=" + filestr);
                     if (!Directory.Exists(sceneFilepath))
                     {
@@ -1151,9 +1151,9 @@ namespace VALLEMEX.socket
                         //set stop
                         byte[] data = new byte[4] { 0x39, 0x00, 0x00, 0x00 };
                         sendToMcu(data);
-                        string f9 = AESHelper.Decrypt(File.ReadAllText(filename));
-                        SceneData sd = JsonConvert.DeserializeObject<SceneData>(f9);
-                        Console.WriteLine("dec json str=" + f9);
+                        string json = AESHelper.Decrypt(File.ReadAllText(filename));
+                        SceneData sd = JsonConvert.DeserializeObject<SceneData>(json);
+                        Console.WriteLine("dec json str=" + json);
                         int sceneLen = sd.data.Length;
                         byte[] sceneDatas = new byte[sceneLen / 2];
                         for (int i = 0; i < sceneLen; i += 2)
